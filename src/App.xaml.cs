@@ -52,7 +52,7 @@ namespace XMC
                         {
                             // The false argument keeps deletion from throwing when the task does
                             // not exist.
-                            ts.RootFolder.DeleteTask("XMeters Update", false);
+                            ts.RootFolder.DeleteTask(UpdateTaskName, false);
                         }
 
                         return;
@@ -60,6 +60,7 @@ namespace XMC
 
                     var app = new App();
                     app.InitializeComponent();
+                    ShowDeskBand();
                     app.Run();
 
                     // Releases the single-instance lock after Run returns, so the next launch
@@ -77,10 +78,12 @@ namespace XMC
                         IntPtr.Zero);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // Only registers a file listener; the caught exception itself is not written.
+                // Writes the exception to error.log beside the program.
                 Debug.Listeners.AddRange(new TraceListener[] { new TextWriterTraceListener(System.IO.Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "error.log")) });
+                Trace.WriteLine(e);
+                Trace.Flush();
             }
         }
 
@@ -107,7 +110,7 @@ namespace XMC
 
                 using (TaskService ts = new TaskService())
                 {
-                    ts.RootFolder.DeleteTask("XMeters Update", false);
+                    ts.RootFolder.DeleteTask(UpdateTaskName, false);
                 }
 
                 // Removal must close the running configuration tool as well.
@@ -159,6 +162,7 @@ namespace XMC
             }
         }
 
+        public const string UpdateTaskName = "XMeters Update";
         private const string Unique = "{E121716F-1D0D-4EDA-8089-B66BF6AADFA9}";
         private static Timer showDeskbandTimer;
     }

@@ -18,15 +18,17 @@ namespace XMC
             try
             {
                 var cat = new PerformanceCounterCategory("Processor");
-                // Instances are sorted by name so meter order is stable; "_Total" is left out and
+                // Instances are sorted by number so meter order is stable; "_Total" is left out and
                 // used only for the single combined meter.
-                _cpuInstances = cat.GetInstanceNames().Where(x => x != "_Total").OrderBy(x => x).ToArray();
+                _cpuInstances = cat.GetInstanceNames().Where(x => x != "_Total").OrderBy(x => Int32.Parse(x)).ToArray();
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 // With no instances, per-core layouts produce no meters.
                 _cpuInstances = new string[] {};
                 Debug.Listeners.AddRange(new TraceListener[] { new TextWriterTraceListener(System.IO.Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "error.log")) });
+                Trace.WriteLine(e);
+                Trace.Flush();
             }
 
             _enabled = true;
@@ -240,11 +242,18 @@ namespace XMC
             }
             else
             {
-                // Without splitting, one total processor time counter is used; the combined-cores
-                // flag is not applied here.
+                // Without splitting, one total processor time counter is used.
                 var cpuUtilizationCounter = new CounterConfig();
                 cpuUtilizationCounter.Color = _cpuColor;
-                cpuUtilizationCounter.CounterPath = "(\\Processor(" + instance + ")\\% processor time)";
+                if (combineLogicalCores == false)
+                {
+                    cpuUtilizationCounter.CounterPath = "(\\Processor(" + instance + ")\\% processor time)";
+                }
+                else
+                {
+                    var next = (Int32.Parse(instance) + 1).ToString();
+                    cpuUtilizationCounter.CounterPath = "((\\Processor(" + instance + ")\\% processor time) + (\\Processor(" + next + ")\\% processor time)) / 2.0";
+                }
 
                 if (_type == "text")
                 {
@@ -296,8 +305,7 @@ namespace XMC
                     meters.Add(cpuMeter);
 
                     // The last pair begins at the second-to-last instance, so no spacer follows
-                    // it. Sorting is by string, so "10" comes before "2" and pairs are formed on
-                    // that order.
+                    // it.
                     if (instance != _cpuInstances[_cpuInstances.Length -2])
                     {
                         var spacer = new MeterConfig();
