@@ -301,12 +301,12 @@ namespace XMC
                 for(int i = 0; i < _cpuInstances.Length; i+=2)
                 {
                     var instance = _cpuInstances[i];
-                    var cpuMeter = CreateCPUMeter(instance, true);
+                    // With an odd count the last instance has no partner and is shown alone.
+                    var cpuMeter = CreateCPUMeter(instance, i + 1 < _cpuInstances.Length);
                     meters.Add(cpuMeter);
 
-                    // The last pair begins at the second-to-last instance, so no spacer follows
-                    // it.
-                    if (instance != _cpuInstances[_cpuInstances.Length -2])
+                    // No spacer follows the last meter.
+                    if (i + 2 < _cpuInstances.Length)
                     {
                         var spacer = new MeterConfig();
                         spacer.Width = 3;

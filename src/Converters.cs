@@ -39,7 +39,7 @@ namespace XMC
         public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
             // Rounds to whole milliseconds, for example 2.5004 becomes 2500.
-            return Math.Round(((double)value) * 1000);
+            return (int)Math.Round(((double)value) * 1000);
         }
     }
 }

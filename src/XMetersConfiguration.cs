@@ -138,11 +138,13 @@ namespace XMC
             {
                 Directory.CreateDirectory(Constants.XMetersUserDirPath);
             }
+            bool loaded = false;
             if (File.Exists(XMetersConfigPath))
             {
                 try
                 {
                     LoadConfigFile(XMetersConfigPath);
+                    loaded = true;
                 }
                 catch (Exception ex)
                 {
@@ -152,7 +154,7 @@ namespace XMC
                     } catch (Exception) { }
                 }
             }
-            else // First run create a default config
+            if (!loaded) // First run, or a file that can't be read: create a default config
             {
                 // Give it default values and put them into place.
                 cpuConfig = new CPUConfig();
@@ -296,20 +298,28 @@ namespace XMC
 
         //dont write for every single change we make to the config as it happens
         private Timer fileUpdateTimer;
+        //changes come from the UI thread while the callback runs on a pool thread
+        private readonly object fileUpdateLock = new object();
         private void SpawnFileUpdate()
         {
-            if (fileUpdateTimer != null)
+            lock (fileUpdateLock)
             {
-                //timer already exists for another change we made to the config. Lets cancel the original and start a new countdown
-                fileUpdateTimer.Dispose();
+                if (fileUpdateTimer != null)
+                {
+                    //timer already exists for another change we made to the config. Lets cancel the original and start a new countdown
+                    fileUpdateTimer.Dispose();
+                }
+                fileUpdateTimer = new Timer(FileUpdateTimerCallback, null, 500, Timeout.Infinite);
             }
-            fileUpdateTimer = new Timer(FileUpdateTimerCallback, null, 500, Timeout.Infinite);
         }
 
         private void FileUpdateTimerCallback(object state)
         {
-            fileUpdateTimer.Dispose();
-            fileUpdateTimer = null;
+            lock (fileUpdateLock)
+            {
+                fileUpdateTimer?.Dispose();
+                fileUpdateTimer = null;
+            }
             WriteJsonConfig();
         }
 
@@ -341,14 +351,16 @@ namespace XMC
                
             config.Add(new JProperty("meterGroups", meterArray));
             string jsonString = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
-            File.WriteAllText(XMetersConfigPath + "_temp", jsonString);
             try
             {
+                File.WriteAllText(XMetersConfigPath + "_temp", jsonString);
                 if (File.Exists(XMetersConfigPath)) {
                     File.Replace(XMetersConfigPath + "_temp", XMetersConfigPath, null);
                 } else {
                     File.Move(XMetersConfigPath + "_temp", XMetersConfigPath);
                 }
+                //so when user activates the window again we can reload on demand if necessary
+                File.SetLastAccessTime(XMetersConfigPath, DateTime.Now);
             } catch (Exception ex)
             {
                 try
@@ -358,8 +370,6 @@ namespace XMC
                 catch (Exception) { }
                 SpawnFileUpdate(); //try again after we leave scope and unlock the file
             }
-            //so when user activates the window again we can reload on demand if necessary
-            File.SetLastAccessTime(XMetersConfigPath, DateTime.Now); 
         }
 
         #endregion

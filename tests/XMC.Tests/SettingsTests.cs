@@ -1,6 +1,9 @@
+using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -39,6 +42,33 @@ namespace XMC.Tests
             Assert.Equal(1500, reloaded.memoryConfig.RefreshRate);
             Assert.All(reloaded.memoryConfig.Meters, meter => Assert.Equal(1500, meter.RefreshRate));
             Assert.All(reloaded.cpuConfig.Meters.Where(meter => meter.MeterType != "spacer"), meter => Assert.Equal("pie", meter.MeterType));
+        }
+
+        [Fact]
+        public void FileMissingAGroupIsReplacedByDefaults()
+        {
+            new XMetersConfiguration();
+            var file = ReadSettingsFile();
+            file["meterGroups"] = new JArray(file["meterGroups"].Where(group => (string)group["name"] != "memory"));
+            File.WriteAllText(Constants.XMetersConfigPath, file.ToString());
+
+            var config = new XMetersConfiguration();
+
+            Assert.NotEmpty(config.memoryConfig.Meters);
+            Assert.Equal(new[] { "cpu", "storage", "network", "memory" }, GroupNamesInFile());
+        }
+
+        [Fact]
+        public void SaveIsRetriedWhileTheFolderIsMissing()
+        {
+            var config = new XMetersConfiguration();
+            Directory.Delete(Constants.XMetersUserDirPath, true);
+            config.CheckForUpdatesPeriodically = true;
+            Thread.Sleep(SaveDelay);
+
+            Directory.CreateDirectory(Constants.XMetersUserDirPath);
+            Thread.Sleep(SaveDelay);
+            Assert.True((bool)ReadSettingsFile()["checkForUpdates"]);
         }
 
         [Fact]
@@ -95,6 +125,17 @@ namespace XMC.Tests
             Assert.Equal("text", text.MeterType);
             Assert.Equal(Constants.TextMeterPercentWidth, text.Width);
             Assert.Equal("percent", text.Counters.Single().Units);
+        }
+
+        [Fact]
+        public void CombinedOddCoreCountShowsTheLastCoreAlone()
+        {
+            var cpu = new XMetersConfiguration().cpuConfig;
+            typeof(CPUConfig).GetField("_cpuInstances", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cpu, new[] { "0", "1", "2" });
+            cpu.CombineLogicalCores = true;
+
+            Assert.Equal(new[] { "column", "spacer", "column" }, cpu.Meters.Select(meter => meter.MeterType));
+            Assert.Equal("(\\Processor(2)\\% user time)", cpu.Meters[2].Counters[1].CounterPath);
         }
     }
 }
