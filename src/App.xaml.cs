@@ -81,7 +81,7 @@ namespace XMC
             catch (Exception e)
             {
                 // Writes the exception to error.log beside the program.
-                Debug.Listeners.AddRange(new TraceListener[] { new TextWriterTraceListener(System.IO.Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "error.log")) });
+                Debug.Listeners.AddRange(new TraceListener[] { new TextWriterTraceListener(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "error.log")) });
                 Trace.WriteLine(e);
                 Trace.Flush();
             }

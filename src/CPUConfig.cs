@@ -26,7 +26,7 @@ namespace XMC
             {
                 // With no instances, per-core layouts produce no meters.
                 _cpuInstances = new string[] {};
-                Debug.Listeners.AddRange(new TraceListener[] { new TextWriterTraceListener(System.IO.Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "error.log")) });
+                Debug.Listeners.AddRange(new TraceListener[] { new TextWriterTraceListener(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "error.log")) });
                 Trace.WriteLine(e);
                 Trace.Flush();
             }

@@ -156,7 +156,7 @@ namespace XMC
         /// <summary>
         /// Binding is one way; converting back is not supported.
         /// </summary>
-        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();
         }

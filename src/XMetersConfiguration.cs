@@ -3,8 +3,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
 using System.Collections.Generic;
-using System.Windows;
-using System.Xml;
 using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
