@@ -178,9 +178,9 @@ namespace XMC
             }
         }
 
-        private void LoadConfigFile(string XMetersConfigPath)
+        private void LoadConfigFile(string configPath)
         {
-            JObject config = JObject.Parse(File.ReadAllText(XMetersConfigPath));
+            JObject config = JObject.Parse(File.ReadAllText(configPath));
             JToken cpuMeterGroup = config["meterGroups"].FirstOrDefault(meterGroup => meterGroup["name"].ToString() == "cpu");
             JToken memoryMeterGroup = config["meterGroups"].FirstOrDefault(meterGroup => meterGroup["name"].ToString() == "memory");
             JToken storageMeterGroup = config["meterGroups"].FirstOrDefault(meterGroup => meterGroup["name"].ToString() == "storage");
@@ -336,16 +336,12 @@ namespace XMC
             config.Add(new JProperty("horizontalSpacing", 3));
             config.Add(new JProperty("verticalSpacing", 3));
             config.Add(new JProperty("customColors", JArray.FromObject(customColorsList)));
-            JObject cpuMeterConfigObj = JObject.FromObject(cpuConfig);
-            JObject memoryMeterConfigObj = JObject.FromObject(memoryConfig);
-            JObject storageMeterConfigObj = JObject.FromObject(storageConfig);
-            JObject networkMeterConfigObj = JObject.FromObject(networkConfig);
 
             JObject[] meterArray = new JObject[4];
-            meterArray[_meterOrder["cpu"]] = cpuMeterConfigObj;
-            meterArray[_meterOrder["storage"]] = storageMeterConfigObj;
-            meterArray[_meterOrder["network"]] = networkMeterConfigObj;
-            meterArray[_meterOrder["memory"]] = memoryMeterConfigObj;
+            meterArray[_meterOrder["cpu"]] = JObject.FromObject(cpuConfig);
+            meterArray[_meterOrder["storage"]] = JObject.FromObject(storageConfig);
+            meterArray[_meterOrder["network"]] = JObject.FromObject(networkConfig);
+            meterArray[_meterOrder["memory"]] = JObject.FromObject(memoryConfig);
                
             config.Add(new JProperty("meterGroups", meterArray));
             string jsonString = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
