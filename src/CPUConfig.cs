@@ -31,6 +31,7 @@ namespace XMC
                 Trace.Flush();
             }
 
+            // Defaults: per-core bars with privileged and user time shown apart.
             _enabled = true;
             _name = "cpu";
             _systemColor = "#FFFFFFFF";
@@ -42,7 +43,6 @@ namespace XMC
             _combineLogicalCores = false;
             _type = "bar";
             _trigger = 0;
-            // Defaults: per-core bars with privileged and user time shown apart.
             _maxHeight = 24;
         }
 
